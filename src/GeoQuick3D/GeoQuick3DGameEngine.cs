@@ -296,7 +296,7 @@ namespace Brimeto.SCS900.Monogame3D
             m_Graphics.PreferredBackBufferHeight = height + ((bAddTitleHeight) ? 27 : 0);
 
             m_IsPortrait = (height > width);
-            if (!m_IsPortrait)
+            if (m_IsPortrait)
                 m_ButtonSize = (int)(m_Graphics.PreferredBackBufferWidth / 7.0) + 1;
 
             Window.IsBorderless = true;
@@ -367,6 +367,7 @@ namespace Brimeto.SCS900.Monogame3D
 
         public void SetCurrentMapLocation(NLLocation loc)
         {
+            m_CurrentMapLocation = loc;
         }
 
         private bool ProcessGesture(IntPtr hWnd, IntPtr wParam, IntPtr lParam)

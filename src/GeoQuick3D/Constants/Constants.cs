@@ -1,0 +1,7 @@
+namespace Brimeto.SCS900.Constants
+{
+    public static class Constants
+    {
+        public const string ViewFontName = "Arial";
+    }
+}
