@@ -47,7 +47,6 @@ namespace Brimeto.Notelib
         public NLSmartBitmap(Image image, string name, NLSmartBitmapStringInfo[] strings)
         {
             InternalImage = image;
-            Name = name;
             Strings = strings ?? new NLSmartBitmapStringInfo[0];
         }
 
@@ -55,7 +54,6 @@ namespace Brimeto.Notelib
         public int Width => InternalImage.Width;
         public int Height => InternalImage.Height;
         public NLSmartBitmapStringInfo[] Strings { get; }
-        public string Name { get; }
 
         public void Dispose()
         {
@@ -92,7 +90,7 @@ namespace Brimeto.Notelib
                 float y = center ? (height - h) / 2 : 0;
                 g.DrawImage(bitmap.InternalImage, x, y, w, h);
             }
-            return new NLSmartBitmap(result, bitmap.Name, strings);
+            return new NLSmartBitmap(result, "", strings);
         }
 
         public static NLSmartBitmap CreatePressedButtonImage(NLSmartBitmap bitmap, Color highlight, Color background)
@@ -106,7 +104,7 @@ namespace Brimeto.Notelib
                 pen.Alignment = PenAlignment.Inset;
                 g.DrawRectangle(pen, 0, 0, bitmap.Width - 1, bitmap.Height - 1);
             }
-            return new NLSmartBitmap(result, bitmap.Name, bitmap.Strings);
+            return new NLSmartBitmap(result, "", bitmap.Strings);
         }
 
         public static NLSmartBitmap GenerateBitmapWithTexts(NLSmartBitmap bitmap, Font font, Color textColor)
@@ -126,7 +124,7 @@ namespace Brimeto.Notelib
                     }
                 }
             }
-            return new NLSmartBitmap(result, bitmap.Name, bitmap.Strings);
+            return new NLSmartBitmap(result, "", bitmap.Strings);
         }
     }
 }

@@ -13,7 +13,6 @@ namespace Microsoft.Xna.Framework
 {
     public class GameTime
     {
-        public TimeSpan TotalGameTime { get; internal set; }
     }
 
     public class GameWindow
@@ -104,18 +103,18 @@ namespace Microsoft.Xna.Framework
             Initialize();
 
             GameTime gameTime = new GameTime();
-            Stopwatch clock = Stopwatch.StartNew();
+            Stopwatch clock = new Stopwatch();
             while (!m_IsExiting && !Window.Container.IsDisposed)
             {
                 Application.DoEvents();
                 if (m_IsExiting || Window.Container.IsDisposed)
                     break;
 
-                gameTime.TotalGameTime = clock.Elapsed;
+                clock.Restart();
                 Update(gameTime);
                 Draw(gameTime);
 
-                int wait = 16 - (int)(clock.Elapsed - gameTime.TotalGameTime).TotalMilliseconds;
+                int wait = 16 - (int)clock.ElapsedMilliseconds;
                 if (wait > 0)
                     Thread.Sleep(wait);
             }

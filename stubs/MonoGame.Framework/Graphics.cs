@@ -177,10 +177,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public VertexBuffer(GraphicsDevice graphicsDevice, VertexDeclaration vertexDeclaration, int vertexCount, BufferUsage bufferUsage)
         {
-            VertexCount = vertexCount;
         }
-
-        public int VertexCount { get; }
 
         public void SetData<T>(T[] data) where T : struct
         {
@@ -198,10 +195,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public IndexBuffer(GraphicsDevice graphicsDevice, IndexElementSize indexElementSize, int indexCount, BufferUsage usage)
         {
-            IndexCount = indexCount;
         }
-
-        public int IndexCount { get; }
 
         public void SetData<T>(T[] data) where T : struct
         {

@@ -57,7 +57,6 @@ namespace Microsoft.Xna.Framework
 
         public float Length() => ToNumerics().Length();
         public static float Dot(Vector3 a, Vector3 b) => N.Vector3.Dot(a.ToNumerics(), b.ToNumerics());
-        public static float Distance(Vector3 a, Vector3 b) => N.Vector3.Distance(a.ToNumerics(), b.ToNumerics());
         public static Vector3 Cross(Vector3 a, Vector3 b) => From(N.Vector3.Cross(a.ToNumerics(), b.ToNumerics()));
         public static Vector3 Normalize(Vector3 v) => From(N.Vector3.Normalize(v.ToNumerics()));
         public static Vector3 Min(Vector3 a, Vector3 b) => From(N.Vector3.Min(a.ToNumerics(), b.ToNumerics()));
@@ -68,7 +67,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 operator -(Vector3 a, Vector3 b) => From(a.ToNumerics() - b.ToNumerics());
         public static Vector3 operator -(Vector3 v) => From(-v.ToNumerics());
         public static Vector3 operator *(Vector3 v, float f) => From(v.ToNumerics() * f);
-        public static Vector3 operator *(float f, Vector3 v) => From(v.ToNumerics() * f);
     }
 
     public struct Matrix
@@ -174,7 +172,6 @@ namespace Microsoft.Xna.Framework
         }
 
         public int Left => X;
-        public int Top => Y;
 
         public bool Contains(Vector2 point) => point.X >= X && point.X < X + Width && point.Y >= Y && point.Y < Y + Height;
     }

@@ -112,6 +112,7 @@ namespace GeoQuick3D.Tests
                 Assert.True(Direction(host).Z > -0.99f);
                 host.Press(768, 96);
                 Assert.Equal(-1f, Direction(host).Z, 3);
+                Assert.Equal(1f, host.Read(() => host.Field<c>("m_Camera").jt.Y), 3);
 
                 // Front4: dragging up zooms in
                 float distance = host.Read(() => host.Field<c>("m_Camera").ju.Length());
@@ -129,6 +130,32 @@ namespace GeoQuick3D.Tests
                 host.Press(768, 352);
                 Assert.False(host.Field<bool>("m_ShowWireframe"));
                 Assert.False(host.Field<bool>("m_ShowMapObjects"));
+            });
+        }
+
+        [Fact]
+        public void CameraZoomStopsShortOfTheTopKeepsTheBottomInViewAndPansTheSceneWithThePointer()
+        {
+            EngineHost host = new EngineHost(Slope(), null);
+            host.Run(() =>
+            {
+                c camera = host.Field<c>("m_Camera");
+                Vector3 start = CameraPosition(host);
+
+                // the slope's top is at 120, its bottom at 100
+                host.Read(() => { camera.cp(1e6f); return 0; });
+                Vector3 near = CameraPosition(host);
+                Assert.InRange(near.Z, 120.5f, start.Z - 1);
+
+                host.Read(() => { camera.cp(-1000f); return 0; });
+                Assert.True(host.Read(() => EngineHost.Field<float>(camera, "m_FarPlane")) >= CameraPosition(host).Z - 100);
+
+                // seen from above with north up: the scene moves right and down, so the camera left and north
+                Vector3 before = CameraPosition(host);
+                host.Read(() => { camera.cq(10); camera.cr(10); return 0; });
+                Vector3 after = CameraPosition(host);
+                Assert.Equal(before.X - 10, after.X, 3);
+                Assert.Equal(before.Y + 10, after.Y, 3);
             });
         }
 
