@@ -66,7 +66,7 @@ namespace Brimeto.SCS900.Monogame3D
 
         #region XNA Objects
 
-        private c m_Camera;
+        private Camera m_Camera;
 
         //graphics
         private GraphicsDeviceManager m_Graphics;
@@ -937,22 +937,22 @@ namespace Brimeto.SCS900.Monogame3D
             else
                 up = Vector3.UnitY;
 
-            m_Camera = new c(base.GraphicsDevice, new Vector3(centerX, centerY, cameraHeight), m_SurfaceCenter, up, base.GraphicsDevice.Viewport.AspectRatio, nearPlane, farPlane, m_SurfaceTop, m_SurfaceBottom);
+            m_Camera = new Camera(base.GraphicsDevice, new Vector3(centerX, centerY, cameraHeight), m_SurfaceCenter, up, base.GraphicsDevice.Viewport.AspectRatio, nearPlane, farPlane, m_SurfaceTop, m_SurfaceBottom);
 
             if (m_SurfaceEffect == null)
                 m_SurfaceEffect = new BasicEffect(base.GraphicsDevice);
 
-            m_SurfaceEffect.World = m_Camera.jv;
-            m_SurfaceEffect.View = m_Camera.jw;
-            m_SurfaceEffect.Projection = m_Camera.jx;
+            m_SurfaceEffect.World = m_Camera.World;
+            m_SurfaceEffect.View = m_Camera.View;
+            m_SurfaceEffect.Projection = m_Camera.Projection;
             m_SurfaceEffect.VertexColorEnabled = true;
 
             if (m_WireframeEffect == null)
                 m_WireframeEffect = new BasicEffect(base.GraphicsDevice);
 
-            m_WireframeEffect.World = m_Camera.jv;
-            m_WireframeEffect.View = m_Camera.jw;
-            m_WireframeEffect.Projection = m_Camera.jx;
+            m_WireframeEffect.World = m_Camera.World;
+            m_WireframeEffect.View = m_Camera.View;
+            m_WireframeEffect.Projection = m_Camera.Projection;
             m_WireframeEffect.VertexColorEnabled = true;
         }
         
@@ -977,7 +977,7 @@ namespace Brimeto.SCS900.Monogame3D
                     return;
                 case 1:
                     if (m_Camera != null)
-                        m_Camera.cs();
+                        m_Camera.SetPlanView();
                     ResetMouseState();
                     return;
                 case 2:
@@ -985,7 +985,7 @@ namespace Brimeto.SCS900.Monogame3D
                     return;
                 case 3:
                     if (m_Camera != null)
-                        m_Camera.cu();
+                        m_Camera.Reset();
                     return;
                 case 4:
                     m_ShowWireframe = !m_ShowWireframe;
@@ -1356,13 +1356,13 @@ namespace Brimeto.SCS900.Monogame3D
                                 moveY = -moveY;
                             }
 
-                            m_Camera.cq(moveX);
-                            m_Camera.cr(moveY);
+                            m_Camera.PanHorizontally(moveX);
+                            m_Camera.PanVertically(moveY);
 
                             if (zoomFactor <= 1)
-                                m_Camera.cp(-5.0f);
+                                m_Camera.Zoom(-5.0f);
                             else if (zoomFactor > 1)
-                                m_Camera.cp(5.0f);
+                                m_Camera.Zoom(5.0f);
 
                             m_PreviousZoomDistance = m_ZoomDistance;
                         }
@@ -1371,7 +1371,7 @@ namespace Brimeto.SCS900.Monogame3D
 
                         if (m_Camera != null)
                         {
-                            m_Camera.cs();
+                            m_Camera.SetPlanView();
                         }
 
                         return;
@@ -1423,7 +1423,7 @@ namespace Brimeto.SCS900.Monogame3D
                                         var xDis = (m_InputHelper.MousePos.X - m_MouseDownPos.Value.X) / 200.0f;
                                         var zDis = (m_InputHelper.MousePos.Y - m_MouseDownPos.Value.Y) / 200.0f;
 
-                                        m_Camera.ct(xDis, zDis);
+                                        m_Camera.Orbit(xDis, zDis);
                                         break;
                                     }
                             }
@@ -1475,7 +1475,7 @@ namespace Brimeto.SCS900.Monogame3D
                         {
                             x = -x;
                         }
-                        m_Camera.cq(x);
+                        m_Camera.PanHorizontally(x);
                     }
                 }
             }
@@ -1493,7 +1493,7 @@ namespace Brimeto.SCS900.Monogame3D
                         {
                             y = -y;
                         }
-                        m_Camera.cr(y);
+                        m_Camera.PanVertically(y);
                     }
                 }
             }
@@ -1501,7 +1501,7 @@ namespace Brimeto.SCS900.Monogame3D
 
         private void ZoomRightView(Vector2 pos1, Vector2 pos2)
         {
-            m_Camera.cp(-(pos1.Y - pos2.Y));
+            m_Camera.Zoom(-(pos1.Y - pos2.Y));
         }
 
         /// <summary>
@@ -1520,9 +1520,9 @@ namespace Brimeto.SCS900.Monogame3D
                 return false;
             }
 
-            Ray r = m_Camera.cv(touchPos);
-            float d = -Vector3.Dot(m_Camera.ju, m_SurfaceCenter);
-            Plane p = new Plane(m_Camera.ju, d);
+            Ray r = m_Camera.ScreenToRay(touchPos);
+            float d = -Vector3.Dot(m_Camera.Direction, m_SurfaceCenter);
+            Plane p = new Plane(m_Camera.Direction, d);
 
             float? intersection = r.Intersects(p);
 
@@ -1556,10 +1556,10 @@ namespace Brimeto.SCS900.Monogame3D
 
                     float scale = m_IsPortrait ? 0.00008f : 0.0001f;
                     if (m_GridCoordinate == GridCoordinate.Easting_SW)
-                        basicEffect.World = Matrix.CreateScale(scale) * Matrix.CreateRotationX(ToRadians(90)) * Matrix.CreateTranslation(Vector3.Normalize(m_Camera.ju) * 2.0f);
+                        basicEffect.World = Matrix.CreateScale(scale) * Matrix.CreateRotationX(ToRadians(90)) * Matrix.CreateTranslation(Vector3.Normalize(m_Camera.Direction) * 2.0f);
                     else
-                        basicEffect.World = Matrix.CreateScale(scale) * Matrix.CreateRotationY(ToRadians(180)) * Matrix.CreateRotationX(ToRadians(90)) * Matrix.CreateTranslation(Vector3.Normalize(m_Camera.ju) * 2.0f);
-                    basicEffect.View = Matrix.CreateLookAt(Vector3.Zero, Vector3.Normalize(m_Camera.ju), Vector3.Normalize(m_Camera.jt));
+                        basicEffect.World = Matrix.CreateScale(scale) * Matrix.CreateRotationY(ToRadians(180)) * Matrix.CreateRotationX(ToRadians(90)) * Matrix.CreateTranslation(Vector3.Normalize(m_Camera.Direction) * 2.0f);
+                    basicEffect.View = Matrix.CreateLookAt(Vector3.Zero, Vector3.Normalize(m_Camera.Direction), Vector3.Normalize(m_Camera.Up));
                     basicEffect.Projection = Matrix.CreatePerspectiveFieldOfView(ToRadians(45),
                                                                                         GraphicsDevice.Viewport.AspectRatio,
                                                                                          1, 10);
@@ -1584,8 +1584,8 @@ namespace Brimeto.SCS900.Monogame3D
                     {
                         if (m_IndexCount > 0)
                         {
-                            m_SurfaceEffect.View = m_Camera.jw;
-                            m_SurfaceEffect.Projection = m_Camera.jx;
+                            m_SurfaceEffect.View = m_Camera.View;
+                            m_SurfaceEffect.Projection = m_Camera.Projection;
 
                             foreach (EffectPass effectPass in m_SurfaceEffect.CurrentTechnique.Passes)
                             {
@@ -1620,8 +1620,8 @@ namespace Brimeto.SCS900.Monogame3D
                         {
                             if (m_IndexCount > 0)
                             {
-                                m_WireframeEffect.View = m_Camera.jw;
-                                m_WireframeEffect.Projection = m_Camera.jx;
+                                m_WireframeEffect.View = m_Camera.View;
+                                m_WireframeEffect.Projection = m_Camera.Projection;
 
                                 foreach (EffectPass effectPass in m_WireframeEffect.CurrentTechnique.Passes)
                                 {
@@ -1649,8 +1649,8 @@ namespace Brimeto.SCS900.Monogame3D
                                 foreach (BasicEffect basicEffect in mesh.Effects)
                                 {
                                     basicEffect.World = m1.jz;
-                                    basicEffect.View = m_Camera.jw;
-                                    basicEffect.Projection = m_Camera.jx;
+                                    basicEffect.View = m_Camera.View;
+                                    basicEffect.Projection = m_Camera.Projection;
 
                                     basicEffect.EnableDefaultLighting();
                                 }

@@ -21,9 +21,9 @@ namespace GeoQuick3D.Tests
         // elevation grows with column and row: lowest at vertex 1, highest at the last one
         private static TestSurface Slope() => new TestSurface(10, (column, row) => 100 + column + row);
 
-        private static Vector3 CameraPosition(EngineHost host) => host.Read(() => EngineHost.Field<Vector3>(host.Field<c>("m_Camera"), "m_Position"));
+        private static Vector3 CameraPosition(EngineHost host) => host.Read(() => EngineHost.Field<Vector3>(host.Field<Camera>("m_Camera"), "m_Position"));
 
-        private static Vector3 Direction(EngineHost host) => host.Read(() => Vector3.Normalize(host.Field<c>("m_Camera").ju));
+        private static Vector3 Direction(EngineHost host) => host.Read(() => Vector3.Normalize(host.Field<Camera>("m_Camera").Direction));
 
         private static void AssertStraightDownAtCentre(EngineHost host)
         {
@@ -112,13 +112,13 @@ namespace GeoQuick3D.Tests
                 Assert.True(Direction(host).Z > -0.99f);
                 host.Press(768, 96);
                 Assert.Equal(-1f, Direction(host).Z, 3);
-                Assert.Equal(1f, host.Read(() => host.Field<c>("m_Camera").jt.Y), 3);
+                Assert.Equal(1f, host.Read(() => host.Field<Camera>("m_Camera").Up.Y), 3);
 
                 // Front4: dragging up zooms in
-                float distance = host.Read(() => host.Field<c>("m_Camera").ju.Length());
+                float distance = host.Read(() => host.Field<Camera>("m_Camera").Direction.Length());
                 host.Press(768, 160);
                 host.Press(300, 240, 0, -50);
-                Assert.True(host.Read(() => host.Field<c>("m_Camera").ju.Length()) < distance - 1);
+                Assert.True(host.Read(() => host.Field<Camera>("m_Camera").Direction.Length()) < distance - 1);
 
                 // Right: back to the view as the surface was selected
                 host.Press(768, 224);
@@ -139,20 +139,20 @@ namespace GeoQuick3D.Tests
             EngineHost host = new EngineHost(Slope(), null);
             host.Run(() =>
             {
-                c camera = host.Field<c>("m_Camera");
+                Camera camera = host.Field<Camera>("m_Camera");
                 Vector3 start = CameraPosition(host);
 
                 // the slope's top is at 120, its bottom at 100
-                host.Read(() => { camera.cp(1e6f); return 0; });
+                host.Read(() => { camera.Zoom(1e6f); return 0; });
                 Vector3 near = CameraPosition(host);
                 Assert.InRange(near.Z, 120.5f, start.Z - 1);
 
-                host.Read(() => { camera.cp(-1000f); return 0; });
+                host.Read(() => { camera.Zoom(-1000f); return 0; });
                 Assert.True(host.Read(() => EngineHost.Field<float>(camera, "m_FarPlane")) >= CameraPosition(host).Z - 100);
 
                 // seen from above with north up: the scene moves right and down, so the camera left and north
                 Vector3 before = CameraPosition(host);
-                host.Read(() => { camera.cq(10); camera.cr(10); return 0; });
+                host.Read(() => { camera.PanHorizontally(10); camera.PanVertically(10); return 0; });
                 Vector3 after = CameraPosition(host);
                 Assert.Equal(before.X - 10, after.X, 3);
                 Assert.Equal(before.Y + 10, after.Y, 3);

@@ -8,7 +8,7 @@ namespace Brimeto.SCS900.Monogame3D.Classes
     /// <summary>
     /// The camera of the 3D view: looks from a position at a target, with a 45 degree field of view.
     /// </summary>
-    public class c
+    public class Camera
     {
         #region Fields
 
@@ -34,17 +34,17 @@ namespace Brimeto.SCS900.Monogame3D.Classes
         #endregion
 
         //up vector
-        public Vector3 jt;
+        public Vector3 Up;
         //viewing direction: target - position
-        public Vector3 ju;
+        public Vector3 Direction;
         //world matrix
-        public Matrix jv;
+        public Matrix World;
         //view matrix
-        public Matrix jw;
+        public Matrix View;
         //projection matrix
-        public Matrix jx;
+        public Matrix Projection;
 
-        public c(GraphicsDevice device, Vector3 position, Vector3 target, Vector3 up, float aspectRatio, float nearPlane, float farPlane, Vector3 top, Vector3 bottom)
+        public Camera(GraphicsDevice device, Vector3 position, Vector3 target, Vector3 up, float aspectRatio, float nearPlane, float farPlane, Vector3 top, Vector3 bottom)
         {
             m_Device = device;
             m_AspectRatio = aspectRatio;
@@ -57,18 +57,18 @@ namespace Brimeto.SCS900.Monogame3D.Classes
             m_InitialUp = up;
             m_InitialFarPlane = farPlane;
 
-            jv = Matrix.Identity;
+            World = Matrix.Identity;
 
-            cu();
+            Reset();
         }
 
         /// <summary>
         /// Zoom: moves along the viewing direction by d, nearer the target when d is positive.
         /// The camera stops short of the surface top; the far plane grows so that the bottom stays in view.
         /// </summary>
-        public void cp(float d)
+        public void Zoom(float d)
         {
-            Vector3 direction = Vector3.Normalize(ju);
+            Vector3 direction = Vector3.Normalize(Direction);
 
             float room = Vector3.Dot(m_Top - m_Position, direction) - m_NearPlane;
             if (d > 0 && d > room)
@@ -83,29 +83,29 @@ namespace Brimeto.SCS900.Monogame3D.Classes
         /// <summary>
         /// Pan: the scene moves d world units right on screen.
         /// </summary>
-        public void cq(float d)
+        public void PanHorizontally(float d)
         {
-            Vector3 right = Vector3.Normalize(Vector3.Cross(ju, jt));
+            Vector3 right = Vector3.Normalize(Vector3.Cross(Direction, Up));
             Move(right * -d);
         }
 
         /// <summary>
         /// Pan: the scene moves d world units down on screen.
         /// </summary>
-        public void cr(float d)
+        public void PanVertically(float d)
         {
-            Vector3 right = Vector3.Cross(ju, jt);
-            Vector3 screenUp = Vector3.Normalize(Vector3.Cross(right, ju));
+            Vector3 right = Vector3.Cross(Direction, Up);
+            Vector3 screenUp = Vector3.Normalize(Vector3.Cross(right, Direction));
             Move(screenUp * d);
         }
 
         /// <summary>
         /// Plan view: straight above the target at the present distance, up as created.
         /// </summary>
-        public void cs()
+        public void SetPlanView()
         {
-            m_Position = m_Target + Vector3.UnitZ * ju.Length();
-            jt = m_InitialUp;
+            m_Position = m_Target + Vector3.UnitZ * Direction.Length();
+            Up = m_InitialUp;
 
             UpdateMatrices();
         }
@@ -113,13 +113,13 @@ namespace Brimeto.SCS900.Monogame3D.Classes
         /// <summary>
         /// Orbit about the target: yaw about the world Z axis, pitch about the camera's right axis.
         /// </summary>
-        public void ct(float yaw, float pitch)
+        public void Orbit(float yaw, float pitch)
         {
-            Vector3 right = Vector3.Normalize(Vector3.Cross(ju, jt));
+            Vector3 right = Vector3.Normalize(Vector3.Cross(Direction, Up));
             Matrix rotation = Matrix.CreateFromAxisAngle(right, pitch) * Matrix.CreateRotationZ(yaw);
 
             m_Position = m_Target + Vector3.Transform(m_Position - m_Target, rotation);
-            jt = Vector3.Transform(jt, rotation);
+            Up = Vector3.Transform(Up, rotation);
 
             UpdateMatrices();
         }
@@ -127,12 +127,12 @@ namespace Brimeto.SCS900.Monogame3D.Classes
         /// <summary>
         /// Back to the view as created.
         /// </summary>
-        public void cu()
+        public void Reset()
         {
             m_Position = m_InitialPosition;
             m_Target = m_InitialTarget;
             m_FarPlane = m_InitialFarPlane;
-            jt = m_InitialUp;
+            Up = m_InitialUp;
 
             UpdateMatrices();
         }
@@ -140,10 +140,10 @@ namespace Brimeto.SCS900.Monogame3D.Classes
         /// <summary>
         /// The ray through a screen point.
         /// </summary>
-        public Ray cv(Vector2 screen)
+        public Ray ScreenToRay(Vector2 screen)
         {
-            Vector3 near = m_Device.Viewport.Unproject(new Vector3(screen.X, screen.Y, 0f), jx, jw, jv);
-            Vector3 far = m_Device.Viewport.Unproject(new Vector3(screen.X, screen.Y, 1f), jx, jw, jv);
+            Vector3 near = m_Device.Viewport.Unproject(new Vector3(screen.X, screen.Y, 0f), Projection, View, World);
+            Vector3 far = m_Device.Viewport.Unproject(new Vector3(screen.X, screen.Y, 1f), Projection, View, World);
 
             return new Ray(near, Vector3.Normalize(far - near));
         }
@@ -158,9 +158,9 @@ namespace Brimeto.SCS900.Monogame3D.Classes
 
         private void UpdateMatrices()
         {
-            ju = m_Target - m_Position;
-            jw = Matrix.CreateLookAt(m_Position, m_Target, jt);
-            jx = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, m_AspectRatio, m_NearPlane, m_FarPlane);
+            Direction = m_Target - m_Position;
+            View = Matrix.CreateLookAt(m_Position, m_Target, Up);
+            Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, m_AspectRatio, m_NearPlane, m_FarPlane);
         }
     }
 }
