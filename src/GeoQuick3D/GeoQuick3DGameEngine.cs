@@ -191,7 +191,7 @@ namespace Brimeto.SCS900.Monogame3D
         private int m_SelectedSurfaceIndex;
 
         private List<View3D_MapObject> m_MapObjects;
-        private List<M> m_MapObjectModels;
+        private List<MapObjectModel> m_MapObjectModels;
 
         private Model m_ObservedModel;
 
@@ -426,63 +426,63 @@ namespace Brimeto.SCS900.Monogame3D
             return true;
         }
 
-        private List<M> CreateMapObjectModels(List<View3D_MapObject> mapObjects)
+        private List<MapObjectModel> CreateMapObjectModels(List<View3D_MapObject> mapObjects)
         {
             if (mapObjects == null)
                 return null;
 
-            List<M> l = new List<M>();
+            List<MapObjectModel> models = new List<MapObjectModel>();
 
-            foreach (View3D_MapObject o in mapObjects)
+            foreach (View3D_MapObject mapObject in mapObjects)
             {
-                Vector3 v = new Vector3(o.X, o.Y, o.Z);
+                Vector3 position = new Vector3(mapObject.X, mapObject.Y, mapObject.Z);
 
-                Model m;
-                Matrix s;
-                float p;
+                Model model;
+                Matrix world;
+                float scale;
 
-                switch (o.ObjectType)
+                switch (mapObject.ObjectType)
                 {
                     case View3D_MapObjectTypes.Observed:
-                        m = m_ObservedModel;
-                        GetModelBounds(m_ObservedModel, o.Width3D, out p);
-                        s = Matrix.CreateScale(p) * Matrix.CreateRotationX(ToRadians(90)) * Matrix.CreateTranslation(v - new Vector3(m_ObservedOffsetX * p, m_ObservedOffsetY * p, 0));
+                        model = m_ObservedModel;
+                        GetModelBounds(m_ObservedModel, mapObject.Width3D, out scale);
+                        world = Matrix.CreateScale(scale) * Matrix.CreateRotationX(ToRadians(90)) * Matrix.CreateTranslation(position - new Vector3(m_ObservedOffsetX * scale, m_ObservedOffsetY * scale, 0));
 
                         break;
                     case View3D_MapObjectTypes.Design:
-                        m = m_DartModel;
-                        GetModelBounds(m_DartModel, o.Width3D, out p);
+                        model = m_DartModel;
+                        GetModelBounds(m_DartModel, mapObject.Width3D, out scale);
                         if (m_GridCoordinate == GridCoordinate.Easting_SW)
-                            s = Matrix.CreateScale(p) * Matrix.CreateTranslation(v);
+                            world = Matrix.CreateScale(scale) * Matrix.CreateTranslation(position);
                         else
-                            s = Matrix.CreateScale(p) * Matrix.CreateRotationZ(ToRadians(180)) * Matrix.CreateTranslation(v);
+                            world = Matrix.CreateScale(scale) * Matrix.CreateRotationZ(ToRadians(180)) * Matrix.CreateTranslation(position);
                         break;
                     case View3D_MapObjectTypes.Observer:
-                        m = m_PoleModel;
-                        GetModelBounds(m_PoleModel, o.Width3D, out p);
-                        s = Matrix.CreateScale(p) * Matrix.CreateRotationY(ToRadians(-90)) * Matrix.CreateRotationX(ToRadians(90)) * Matrix.CreateTranslation(v);
+                        model = m_PoleModel;
+                        GetModelBounds(m_PoleModel, mapObject.Width3D, out scale);
+                        world = Matrix.CreateScale(scale) * Matrix.CreateRotationY(ToRadians(-90)) * Matrix.CreateRotationX(ToRadians(90)) * Matrix.CreateTranslation(position);
                         break;
                     case View3D_MapObjectTypes.Standard:
-                        m = m_ObjectMarkerModel;
-                        GetModelBounds(m_ObjectMarkerModel, o.Width3D, out p);
-                        s = Matrix.CreateScale(p) * Matrix.CreateRotationY(ToRadians(-90)) * Matrix.CreateRotationX(ToRadians(90)) * Matrix.CreateTranslation(v);
+                        model = m_ObjectMarkerModel;
+                        GetModelBounds(m_ObjectMarkerModel, mapObject.Width3D, out scale);
+                        world = Matrix.CreateScale(scale) * Matrix.CreateRotationY(ToRadians(-90)) * Matrix.CreateRotationX(ToRadians(90)) * Matrix.CreateTranslation(position);
                         break;
                     default:
-                        m = null;
-                        s = new Matrix();
+                        model = null;
+                        world = new Matrix();
                         break;
                 }
 
-                if (m != null)
-                    l.Add(new M(m, s));
+                if (model != null)
+                    models.Add(new MapObjectModel(model, world));
             }
 
-            return l;
+            return models;
         }
 
         private BoundingBox GetModelBounds(Model model, float width, out float scale)
         {
-            BoundingBox? h = null;
+            BoundingBox? bounds = null;
 
             Matrix[] transforms = new Matrix[model.Bones.Count];
             model.CopyAbsoluteBoneTransformsTo(transforms);
@@ -491,21 +491,21 @@ namespace Brimeto.SCS900.Monogame3D
             {
                 BoundingBox box = BoundingBox.CreateFromSphere(mesh.BoundingSphere);
 
-                if (h == null)
+                if (bounds == null)
                 {
-                    h = box;
+                    bounds = box;
                 }
                 else
                 {
-                    h = new BoundingBox(Vector3.Min(h.Value.Min, box.Min), Vector3.Max(h.Value.Max, box.Max));
+                    bounds = new BoundingBox(Vector3.Min(bounds.Value.Min, box.Min), Vector3.Max(bounds.Value.Max, box.Max));
                 }
             }
 
-            float w = (float)System.Math.Abs(h.Value.Max.X - h.Value.Min.X);
+            float modelWidth = System.Math.Abs(bounds.Value.Max.X - bounds.Value.Min.X);
 
-            scale = width / w;
+            scale = width / modelWidth;
 
-            return h.Value;
+            return bounds.Value;
         }
 
         public void EnsureWindowOnTop()
@@ -1642,13 +1642,13 @@ namespace Brimeto.SCS900.Monogame3D
                 {
                     if (m_MapObjectModels != null)
                     {
-                        foreach (M m1 in m_MapObjectModels)
+                        foreach (MapObjectModel mapObjectModel in m_MapObjectModels)
                         {
-                            foreach (ModelMesh mesh in m1.jy.Meshes)
+                            foreach (ModelMesh mesh in mapObjectModel.Model.Meshes)
                             {
                                 foreach (BasicEffect basicEffect in mesh.Effects)
                                 {
-                                    basicEffect.World = m1.jz;
+                                    basicEffect.World = mapObjectModel.World;
                                     basicEffect.View = m_Camera.View;
                                     basicEffect.Projection = m_Camera.Projection;
 

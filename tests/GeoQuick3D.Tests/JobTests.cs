@@ -84,11 +84,11 @@ namespace GeoQuick3D.Tests
             EngineHost host = new EngineHost(Slope(), null, objects);
             host.Run(() =>
             {
-                List<M> models = host.Field<List<M>>("m_MapObjectModels");
+                List<MapObjectModel> models = host.Field<List<MapObjectModel>>("m_MapObjectModels");
                 Assert.Equal(4, models.Count);
                 for (int i = 0; i < models.Count; i++)
-                    Assert.Equal(3f + i, (Vector3.Transform(new Vector3(1, 0, 0), models[i].jz) - Vector3.Transform(new Vector3(-1, 0, 0), models[i].jz)).Length(), 3);
-                Vector3 design = Vector3.Transform(Vector3.Zero, models[0].jz);
+                    Assert.Equal(3f + i, (Vector3.Transform(new Vector3(1, 0, 0), models[i].World) - Vector3.Transform(new Vector3(-1, 0, 0), models[i].World)).Length(), 3);
+                Vector3 design = Vector3.Transform(Vector3.Zero, models[0].World);
                 Assert.Equal(new[] { 520f, 730f, 105f }, new[] { design.X, design.Y, design.Z });
             });
         }
