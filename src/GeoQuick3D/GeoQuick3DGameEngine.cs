@@ -1315,7 +1315,7 @@ namespace Brimeto.SCS900.Monogame3D
         protected override void Update(GameTime gameTime)
         {
             // the last mouse state is updated by the InputHelper Update
-            m_InputHelper.dp(gameTime, m_Logger);
+            m_InputHelper.Update(gameTime, m_Logger);
 
             if (m_IsTouchSupported)
             {

@@ -25,7 +25,7 @@ namespace Brimeto.SCS900.Monogame3D.InputUtilities
             MousePos = new Vector2(MouseState.X, MouseState.Y);
         }
 
-        public void dp(GameTime gameTime, IApplicationLogger logger)
+        public void Update(GameTime gameTime, IApplicationLogger logger)
         {
             LastMouseState = MouseState;
             MouseState = Mouse.GetState();
