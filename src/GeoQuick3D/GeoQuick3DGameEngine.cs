@@ -543,11 +543,11 @@ namespace Brimeto.SCS900.Monogame3D
             {
                 m_ResolutionRenderer = new ResolutionRenderer(this, m_Graphics.PreferredBackBufferWidth, m_Graphics.PreferredBackBufferHeight, m_Graphics.PreferredBackBufferWidth, m_Graphics.PreferredBackBufferHeight);
 
-                int m_2DRenderTargetWidth = m_Graphics.PreferredBackBufferWidth / 300 * 100;
-                int m_2DRenderTargetHeight = (int) (m_2DRenderTargetWidth / GraphicsDevice.Viewport.AspectRatio);
+                int renderTargetWidth = m_Graphics.PreferredBackBufferWidth / 300 * 100;
+                int renderTargetHeight = (int) (renderTargetWidth / GraphicsDevice.Viewport.AspectRatio);
             m_OffscreenTarget = new RenderTarget2D(
                     base.GraphicsDevice,
-                    m_2DRenderTargetWidth, m_2DRenderTargetHeight,
+                    renderTargetWidth, renderTargetHeight,
                     false, SurfaceFormat.Color, DepthFormat.Depth24);
 
                 m_InputHelper = new InputHelper(this);
@@ -571,18 +571,16 @@ namespace Brimeto.SCS900.Monogame3D
             if (scale == 1.0)
                 return bitmap;
 
-            int m = (int)(bitmap.Width * scale);
-            int n = (int)(bitmap.Height * scale);
-            Brimeto.Notelib.NLSmartBitmapStringInfo[] o = bitmap.Strings;
-            for(int q = 0; q < o.Length; q++)
+            int width = (int)(bitmap.Width * scale);
+            int height = (int)(bitmap.Height * scale);
+            Brimeto.Notelib.NLSmartBitmapStringInfo[] strings = bitmap.Strings;
+            for(int i = 0; i < strings.Length; i++)
             {
-                o[q] = o[q].ScaleRect(scale);
+                strings[i] = strings[i].ScaleRect(scale);
             }
 
-            Brimeto.Notelib.NLSmartBitmap r = Brimeto.Notelib.SmartBitmapUtils.ResizeBitmap(
-                bitmap, m, n, true, false, background, o, keepAspect);
-
-            return r;
+            return Brimeto.Notelib.SmartBitmapUtils.ResizeBitmap(
+                bitmap, width, height, true, false, background, strings, keepAspect);
         }
 
         private void LoadButtonTextures(System.IO.Stream stream, ref Texture2D texture, ref Texture2D selectedTexture)
@@ -690,7 +688,7 @@ namespace Brimeto.SCS900.Monogame3D
 
             m_MapObjectModels = CreateMapObjectModels(m_MapObjects);
 
-            int index = m_Graphics.PreferredBackBufferWidth - m_FrontTexture.Width;
+            int buttonColumnLeft = m_Graphics.PreferredBackBufferWidth - m_FrontTexture.Width;
 
             if (m_IsPortrait)
             {
@@ -714,14 +712,14 @@ namespace Brimeto.SCS900.Monogame3D
                 m_ViewButtons = new UIDesignerComponent(m_Logger, this, "", null,
                     new List<UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>>()
                     {
-                        new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_FrontTexture, new Rectangle(index, 0, m_ButtonSize, m_ButtonSize), "", true, m_FrontSelectedTexture),
-                        new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_PlanTexture, new Rectangle(index, m_FrontTexture.Height, m_ButtonSize, m_ButtonSize), "", true, m_PlanSelectedTexture),
-                        new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_Front4Texture, new Rectangle(index, m_FrontTexture.Height*2, m_ButtonSize, m_ButtonSize), "", true, m_Front4SelectedTexture),
-                        new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_RightTexture, new Rectangle(index, m_FrontTexture.Height*3, m_ButtonSize, m_ButtonSize), "", false, m_RightSelectedTexture),
-                        new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_Front3Texture, new Rectangle(index, m_FrontTexture.Height*4, m_ButtonSize, m_ButtonSize), "", false, m_Front3SelectedTexture),
-                        new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_Front2Texture, new Rectangle(index, m_FrontTexture.Height*5, m_ButtonSize, m_ButtonSize), "", false, m_Front2SelectedTexture),
-                        new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_Front1Texture, new Rectangle(index, m_FrontTexture.Height*6, m_ButtonSize, m_ButtonSize), "", false, m_Front1SelectedTexture),
-                    }, new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_SurfaceSelectionTexture, new Rectangle(index, 0, m_SurfaceSelectionTexture.Width, m_SurfaceSelectionTexture.Height), "", false, null), m_ResolutionRenderer, 
+                        new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_FrontTexture, new Rectangle(buttonColumnLeft, 0, m_ButtonSize, m_ButtonSize), "", true, m_FrontSelectedTexture),
+                        new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_PlanTexture, new Rectangle(buttonColumnLeft, m_FrontTexture.Height, m_ButtonSize, m_ButtonSize), "", true, m_PlanSelectedTexture),
+                        new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_Front4Texture, new Rectangle(buttonColumnLeft, m_FrontTexture.Height*2, m_ButtonSize, m_ButtonSize), "", true, m_Front4SelectedTexture),
+                        new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_RightTexture, new Rectangle(buttonColumnLeft, m_FrontTexture.Height*3, m_ButtonSize, m_ButtonSize), "", false, m_RightSelectedTexture),
+                        new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_Front3Texture, new Rectangle(buttonColumnLeft, m_FrontTexture.Height*4, m_ButtonSize, m_ButtonSize), "", false, m_Front3SelectedTexture),
+                        new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_Front2Texture, new Rectangle(buttonColumnLeft, m_FrontTexture.Height*5, m_ButtonSize, m_ButtonSize), "", false, m_Front2SelectedTexture),
+                        new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_Front1Texture, new Rectangle(buttonColumnLeft, m_FrontTexture.Height*6, m_ButtonSize, m_ButtonSize), "", false, m_Front1SelectedTexture),
+                    }, new UIDesignerComponent.MyTuple<Texture2D, Rectangle, string, bool, Texture2D>(m_SurfaceSelectionTexture, new Rectangle(buttonColumnLeft, 0, m_SurfaceSelectionTexture.Width, m_SurfaceSelectionTexture.Height), "", false, null), m_ResolutionRenderer, 
                         false, true);
                 m_ViewButtons.FontScale = 0.5f;
                 m_ViewButtons.UseRedTintOnSelectedTexture = true;
@@ -1170,9 +1168,9 @@ namespace Brimeto.SCS900.Monogame3D
         {
             avgElev = 0;
 
-            double showElevFrom = 1.0;
-            double showElevTo = 0.0;
-            double minElev = 0.0;
+            double red = 1.0;
+            double green = 0.0;
+            double blue = 0.0;
 
             double step = (m_MaxElevation - m_MinElevation) / 4.0;
             double MinTopElevTo = m_MinElevation + step;
@@ -1193,30 +1191,30 @@ namespace Brimeto.SCS900.Monogame3D
 
                 if (currentElev < MinTopElevTo)
                 {
-                    showElevFrom = 1;
-                    showElevTo = 1 * (currentElev - m_MinElevation) / (MinTopElevTo - m_MinElevation);
-                    minElev = 0;
+                    red = 1;
+                    green = 1 * (currentElev - m_MinElevation) / (MinTopElevTo - m_MinElevation);
+                    blue = 0;
                 }
                 if (currentElev >= MinTopElevTo && currentElev < MinMiddleElevFrom)
                 {
-                    showElevFrom = 1 - 1 * (currentElev - MinTopElevTo) / (MinMiddleElevFrom - MinTopElevTo);
-                    showElevTo = 1;
-                    minElev = 0;
+                    red = 1 - 1 * (currentElev - MinTopElevTo) / (MinMiddleElevFrom - MinTopElevTo);
+                    green = 1;
+                    blue = 0;
                 }
                 if (currentElev >= MinMiddleElevFrom && currentElev < MinMiddleElevTo)
                 {
-                    showElevFrom = 0;
-                    showElevTo = 1;
-                    minElev = 1 * (currentElev - MinMiddleElevFrom) / (MinMiddleElevTo - MinMiddleElevFrom);
+                    red = 0;
+                    green = 1;
+                    blue = 1 * (currentElev - MinMiddleElevFrom) / (MinMiddleElevTo - MinMiddleElevFrom);
                 }
                 if (currentElev >= MinMiddleElevTo)
                 {
-                    showElevFrom = 0;
-                    showElevTo = 1 - 1 * (currentElev - MinMiddleElevTo) / (m_MaxElevation - MinMiddleElevTo);
-                    minElev = 1;
+                    red = 0;
+                    green = 1 - 1 * (currentElev - MinMiddleElevTo) / (m_MaxElevation - MinMiddleElevTo);
+                    blue = 1;
                 }
 
-                vpc[key - 1].Color = new Microsoft.Xna.Framework.Color((float)showElevFrom, (float)showElevTo, (float)minElev, 1f);
+                vpc[key - 1].Color = new Microsoft.Xna.Framework.Color((float)red, (float)green, (float)blue, 1f);
                 vpcWireframe[key - 1].Color = Microsoft.Xna.Framework.Color.Black;
 
                 avgElev = avgElev + currentElev;
@@ -1233,18 +1231,18 @@ namespace Brimeto.SCS900.Monogame3D
 
         private void CreateIndexBuffers(List<ushort> indices)
         {
-            ushort[] b = new ushort[indices.Count];
-            int c = 0;
+            ushort[] zeroBasedIndices = new ushort[indices.Count];
+            int i = 0;
             foreach (ushort index in indices)
             {
-                b[c++] = (ushort)(index - 1);
+                zeroBasedIndices[i++] = (ushort)(index - 1);
             }
 
             m_IndexBuffer = new IndexBuffer(base.GraphicsDevice, IndexElementSize.SixteenBits, indices.Count, BufferUsage.WriteOnly);
-            m_IndexBuffer.SetData<ushort>(b);
+            m_IndexBuffer.SetData<ushort>(zeroBasedIndices);
 
             m_WireframeIndexBuffer = new IndexBuffer(base.GraphicsDevice, IndexElementSize.SixteenBits, indices.Count, BufferUsage.WriteOnly);
-            m_WireframeIndexBuffer.SetData<ushort>(b);
+            m_WireframeIndexBuffer.SetData<ushort>(zeroBasedIndices);
         }
 
         /// <summary>
@@ -1340,10 +1338,10 @@ namespace Brimeto.SCS900.Monogame3D
                             ScreenToSurface(new Vector2(m_GestureStartPoint.X, m_GestureStartPoint.Y), out Vector3? startPoint);
                             NLLocation ncL = new NLLocation(startPoint.Value.X, startPoint.Value.Y, startPoint.Value.Z);
 
-                            pcL.Inverse(ncL, out double pcXD, out double pcYD, out double pcPD, out double pcPD2);
+                            pcL.Inverse(ncL, out double distance, out double dX, out double dY, out double dZ);
 
-                            double x = pcL.x + pcYD * (zoomFactor - 1) / 2;
-                            double y = pcL.y + pcPD * (zoomFactor - 1) / 2;
+                            double x = pcL.x + dX * (zoomFactor - 1) / 2;
+                            double y = pcL.y + dY * (zoomFactor - 1) / 2;
 
                             NLLocation nLocation1 = new NLLocation(x, y);
 
@@ -1607,12 +1605,12 @@ namespace Brimeto.SCS900.Monogame3D
                         this.GraphicsDevice.SetVertexBuffer(m_WireframeVertexBuffer);
                         this.GraphicsDevice.Indices = m_WireframeIndexBuffer;
 
-                        RasterizerState rasterizerState = this.GraphicsDevice.RasterizerState;
-                        RasterizerState originalState = new RasterizerState();
-                        originalState.FillMode = FillMode.WireFrame;
+                        RasterizerState originalState = this.GraphicsDevice.RasterizerState;
+                        RasterizerState wireframeState = new RasterizerState();
+                        wireframeState.FillMode = FillMode.WireFrame;
 
-                        originalState.MultiSampleAntiAlias = false;
-                        this.GraphicsDevice.RasterizerState = originalState;
+                        wireframeState.MultiSampleAntiAlias = false;
+                        this.GraphicsDevice.RasterizerState = wireframeState;
 
                         this.GraphicsDevice.Clear(ClearOptions.DepthBuffer, Microsoft.Xna.Framework.Color.Transparent, base.GraphicsDevice.Viewport.MaxDepth, 0);
 
@@ -1631,7 +1629,7 @@ namespace Brimeto.SCS900.Monogame3D
                             }
                         }
 
-                        this.GraphicsDevice.RasterizerState = rasterizerState;
+                        this.GraphicsDevice.RasterizerState = originalState;
                     }
                 }
             }
