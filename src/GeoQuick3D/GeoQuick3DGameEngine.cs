@@ -1328,7 +1328,7 @@ namespace Brimeto.SCS900.Monogame3D
                             double zoomFactor = 1;
 
                             if (m_PreviousZoomDistance != 0)
-                                zoomFactor = (double)m_ZoomDistance / (double)m_PreviousZoomDistance;
+                                zoomFactor = (double)m_ZoomDistance / m_PreviousZoomDistance;
 
                             Point avgLoc = new Point(m_Graphics.PreferredBackBufferWidth / 2, m_Graphics.PreferredBackBufferHeight / 2);
 
@@ -1669,14 +1669,14 @@ namespace Brimeto.SCS900.Monogame3D
 
             m_SpriteBatch.Begin();
 
-            Microsoft.Xna.Framework.Rectangle vRect = new Microsoft.Xna.Framework.Rectangle(m_IsPortrait ? 0 : ((Texture2D)m_OffscreenTarget).Width * 2 / 6, 0, m_IsPortrait ? ((Texture2D)m_OffscreenTarget).Width : ((Texture2D)m_OffscreenTarget).Width * 3 / 6, ((Texture2D)m_OffscreenTarget).Height);
+            Microsoft.Xna.Framework.Rectangle vRect = new Microsoft.Xna.Framework.Rectangle(m_IsPortrait ? 0 : m_OffscreenTarget.Width * 2 / 6, 0, m_IsPortrait ? m_OffscreenTarget.Width : m_OffscreenTarget.Width * 3 / 6, m_OffscreenTarget.Height);
 
-            m_SpriteBatch.Draw(m_OffscreenTarget, new Vector2((m_IsPortrait ? ((Texture2D)m_OffscreenTarget).Width / 4 : 0), m_Graphics.PreferredBackBufferHeight - ((Texture2D)m_OffscreenTarget).Height),
-                new Microsoft.Xna.Framework.Rectangle?(vRect), Microsoft.Xna.Framework.Color.White);
+            m_SpriteBatch.Draw(m_OffscreenTarget, new Vector2((m_IsPortrait ? m_OffscreenTarget.Width / 4 : 0), m_Graphics.PreferredBackBufferHeight - m_OffscreenTarget.Height),
+                vRect, Microsoft.Xna.Framework.Color.White);
 
             if (m_CursorTexture != null)
             {
-                m_SpriteBatch.Draw(m_CursorTexture, new Vector2?(new Vector2(m_CursorPosition.X - (m_CursorTexture.Width / 2), m_CursorPosition.Y - (m_CursorTexture.Height / 2)) ));
+                m_SpriteBatch.Draw(m_CursorTexture, new Vector2(m_CursorPosition.X - (m_CursorTexture.Width / 2), m_CursorPosition.Y - (m_CursorTexture.Height / 2)));
             }
 
             m_SpriteBatch.End();
