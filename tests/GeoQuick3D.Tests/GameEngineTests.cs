@@ -13,10 +13,10 @@ using Xunit;
 namespace GeoQuick3D.Tests
 {
     /// <summary>
-    /// One test a job of the 3D view, run through GameEngine hosted on a panel under X.
+    /// Tests of the 3D view, run through GameEngine hosted on a panel under X.
     /// Landscape 800 x 480: button i at (768, 32 + 64 i); the surface selection's items at (616, 328 + 48 i).
     /// </summary>
-    public class JobTests
+    public class GameEngineTests
     {
         // elevation grows with column and row: lowest at vertex 1, highest at the last one
         private static TestSurface Slope() => new TestSurface(10, (column, row) => 100 + column + row);
